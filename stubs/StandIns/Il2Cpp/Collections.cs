@@ -11,7 +11,7 @@ public class List<T>
 
     public int Count => _items.Count;
 
-    public T this[int index] { get => _items[index]; set => _items[index] = value; }
+    public T this[int index] => _items[index];
 
     public void Add(T item) => _items.Add(item);
 
@@ -22,9 +22,7 @@ public class Dictionary<TKey, TValue>
 {
     private readonly System.Collections.Generic.Dictionary<TKey, TValue> _items = new();
 
-    public int Count => _items.Count;
-
-    public TValue this[TKey key] { get => _items[key]; set => _items[key] = value; }
+    public TValue this[TKey key] { set => _items[key] = value; }
 
     public bool Remove(TKey key) => _items.Remove(key);
 

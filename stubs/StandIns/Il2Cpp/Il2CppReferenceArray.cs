@@ -12,8 +12,6 @@ public class Il2CppReferenceArray<T> : IEnumerable<T> where T : Il2CppObjectBase
 
     public Il2CppReferenceArray(T[] items) => _items = items;
 
-    public int Length => _items.Length;
-
     public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)_items).GetEnumerator();
 
     IEnumerator IEnumerable.GetEnumerator() => _items.GetEnumerator();

@@ -59,7 +59,6 @@ public class Object : Il2CppObjectBase
 
 public enum HideFlags
 {
-    None = 0,
     DontUnloadUnusedAsset = 32,
 }
 
@@ -75,7 +74,6 @@ public sealed class GameObject : Object
     }
 
     public Transform transform { get; }
-    public bool activeSelf => _activeSelf;
     public bool activeInHierarchy => _activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
     public void SetActive(bool value) => _activeSelf = value;
