@@ -1,7 +1,6 @@
 /*
  * One test a job of the plug-in, each through Plugin.Load and the frames of the stand-in game.
  */
-using System.IO;
 using System.Linq;
 using SpellBrigadeLootBeams.Core;
 using SpellBrigadeLootBeams.Game;

@@ -57,8 +57,6 @@ public sealed class Game
     public GameplayPlayerManager Players { get; }
     public PickupSpawner Spawner { get; }
     public Keyboard Keyboard { get; }
-    /// <summary>Your wizard, while it stands in the scene.</summary>
-    public NetworkObject Wizard => _identity == null ? null : _identity.currentGameplayPlayer;
 
     /// <summary>A pickup object at <paramref name="at"/> with its pointer registered; returns its number, counting from 1.</summary>
     public int Pickup(PointerType type, Vector3 at)

@@ -56,8 +56,13 @@ public class ConfigFile
         _entries.Add(entry);
         if (_fromFile.TryGetValue((section, key), out string text))
         {
-            // A value the file holds in the wrong form keeps the default.
-            try { entry.SetSerializedValue(text); }
+            // Setting the value writes the file; a value the file holds in the wrong form keeps
+            // the default.
+            try
+            {
+                entry.SetSerializedValue(text);
+                return entry;
+            }
             catch (FormatException) { }
         }
         Save();

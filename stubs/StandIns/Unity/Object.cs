@@ -8,6 +8,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Il2CppInterop.Runtime;
 using Il2CppInterop.Runtime.InteropTypes;
 using Il2CppInterop.Runtime.InteropTypes.Arrays;
 
@@ -149,7 +150,7 @@ public sealed class Transform : Component
 public sealed class Camera : Behaviour
 {
     /// <summary>The first enabled camera in an active object; the stand-in scene has one.</summary>
-    public static Camera main => FindObjectsOfType(new Il2CppSystem.Type(typeof(Camera)))
+    public static Camera main => FindObjectsOfType(Il2CppType.Of<Camera>())
         .Cast<Camera>().FirstOrDefault(c => c.enabled && c.gameObject.activeInHierarchy);
 }
 
