@@ -140,6 +140,12 @@ public class JobTests
         Assert.Contains("scale=0.77,1.10 ", s.Beams.Single());
         Assert.Contains("glow=0.50,0.00,1.00,", s.Beams.Single());
 
+        // A later report moves and recolours the beam without restarting its burst.
+        g.Announce("OtherMod", 7, new Vector3(-1f, 0f, 4f), new Color(0f, 1f, 0f, 1f));
+        g.Frame();
+        Assert.Contains("beam at=-1.00,0.00,4.00 scale=0.77,1.10 ", s.Beams.Single());
+        Assert.Contains("glow=0.00,1.00,0.00,", s.Beams.Single());
+
         g.Set("Pickups", "OtherMods", "false");
         g.Frame();
         Assert.Empty(s.Beams);
