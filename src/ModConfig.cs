@@ -5,7 +5,6 @@
  * entries are kept in range by BepInEx's AcceptableValueRange. The three OtherMods entries and the
  * colour strings have no range, and colours are parsed only when a beam needs them.
  */
-using BepInEx;
 using BepInEx.Configuration;
 
 namespace SpellBrigadeLootBeams;

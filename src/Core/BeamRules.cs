@@ -9,7 +9,6 @@
  */
 using System;
 using System.Globalization;
-using System.Runtime.CompilerServices;
 
 namespace SpellBrigadeLootBeams.Core
 {

@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using SpellBrigadeLootBeams.Core;
 using Unity.Netcode;
 using UnityEngine;
-using UnityEngine.InputSystem;
 
 namespace SpellBrigadeLootBeams.Game;
 
