@@ -58,7 +58,7 @@ internal static class BeamRenderer
         int used = 0;
 
         // The test kit can ask for the beams to be hidden (see KitHidden).
-        Camera cam = tracked.Count > 0 && !KitHidden(now) ? Camera.main : null;
+        Camera cam = tracked.Count > 0 && !KitHidden() ? Camera.main : null;
         if (cam != null && EnsureReady())
         {
             Vector3 camPos = cam.transform.position;
@@ -181,7 +181,7 @@ internal static class BeamRenderer
     }
 
     /// <summary>True while the SpellBrigadeTestKit asks for the beams to be hidden. Looked up once by reflection, then cached; without the kit this costs nothing.</summary>
-    private static bool KitHidden(float now)
+    private static bool KitHidden()
     {
         // The lookup runs once per session. Without the kit, _kitFlag stays null and every later
         // call returns false at once.
