@@ -66,7 +66,7 @@ internal static class BeamRenderer
             float h = ModConfig.Height.Value;
             float w = ModConfig.Width.Value;
             float opacity = ModConfig.Opacity.Value;
-            float fadeNear = ModConfig.FadeDistance.Value;
+            float fadeDistance = ModConfig.FadeDistance.Value;
             float pulseSpeed = ModConfig.PulseSpeed.Value;
             float pulseAmount = ModConfig.PulseAmount.Value;
             float burstSeconds = ModConfig.BurstSeconds.Value;
@@ -98,7 +98,7 @@ internal static class BeamRenderer
                     // further out.
                     bool modded = t.Kind == PickupKind.Modded;
                     float scale = modded ? ModConfig.ModdedSize.Value : 1f;
-                    float fadeFar = modded ? Mathf.Max(fadeNear, ModConfig.ModdedFadeDistance.Value) : fadeNear;
+                    float beamFadeDistance = modded ? Mathf.Max(fadeDistance, ModConfig.ModdedFadeDistance.Value) : fadeDistance;
 
                     // Distance to the wizard, flattened onto the ground plane.
                     float dist = float.PositiveInfinity;
@@ -119,7 +119,7 @@ internal static class BeamRenderer
                     // Offset the pulse phase per beam so a field of potions doesn't
                     // flash in unison.
                     float phase = (pos.x * 0.37f + pos.z * 0.61f) % 10f;
-                    beam.a *= BeamRules.Alpha(baseAlpha, dist, fadeFar, now + phase, pulseSpeed, pulseAmount, age, burst);
+                    beam.a *= BeamRules.Alpha(baseAlpha, dist, beamFadeDistance, now + phase, pulseSpeed, pulseAmount, age, burst);
                     // Beams too faint to see are skipped before BeamAt, so they take no pool slot.
                     if (beam.a <= 0.003f) continue;
                     Beam b = BeamAt(used++);
