@@ -122,9 +122,9 @@ internal static class PickupWatcher
                 ModdedGone.Add(pair.Key);
             }
         }
-        foreach ((string source, int id) in ModdedGone)
+        foreach ((string Source, int Id) key in ModdedGone)
         {
-            Modded.Remove((source, id));
+            Modded.Remove(key);
         }
 
         // Rebuild the beam list every frame.
